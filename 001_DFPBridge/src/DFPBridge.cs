@@ -13,8 +13,8 @@ namespace DFPBridge
 {
     public class DFPBridge
     {
-        private static string URL_GET_DRIVER_INFO = "https://www.updates.example/api/driver-dump";
-        private static string URL_GET_HARDWARE_INFO = "https://www.updates.example/api/hardware-detail";
+        private static string URL_GET_DRIVER_INFO = ServiceUrl.Of("https://www.updates.example/api/driver-dump");
+        private static string URL_GET_HARDWARE_INFO = ServiceUrl.Of("https://www.updates.example/api/hardware-detail");
 
         private static string DRIVER_STATUS_OUTOFDATE = "OUT_OF_DATE";
         private static string DRIVER_STATUS_UPDATED = "UPDATED";
@@ -88,12 +88,11 @@ namespace DFPBridge
                             }
 
                         }
-                        tmpStr = tmpStr.Replace("\"", "");
+                        tmpStr = tmpStr.Trim().Trim('"');
 
-                        // Fields are split on every comma after the quotes are stripped, so a
-                        // value that itself contains a comma shifts the later columns; index 5 is
-                        // the hardware ID only when no earlier field had a comma.
-                        string[] data = tmpStr.Split(',');
+                        // Export-CSV quotes every field, so fields are split between the quotes
+                        // and a value that itself contains a comma stays in its column.
+                        string[] data = tmpStr.Split(new string[] { "\",\"" }, StringSplitOptions.None);
                         if (data.Length >= 7)
                         {
                             string hardware_id = data[5];
@@ -440,6 +439,7 @@ namespace DFPBridge
                 if (hWebResp != null)
                 {
                     respString = new StreamReader(hWebResp.GetResponseStream()).ReadToEnd();
+                    hWebResp.Close();
                     retVal = respString;
                 }
             });
@@ -485,6 +485,7 @@ namespace DFPBridge
                 if (hWebResp != null)
                 {
                     respString = new StreamReader(hWebResp.GetResponseStream()).ReadToEnd();
+                    hWebResp.Close();
                     retVal = respString;
                 }
             });
