@@ -36,6 +36,7 @@ using System.IO.Compression;
 using Task = System.Threading.Tasks.Task;
 using System.Globalization;
 using Formsn = System.Windows.Forms;
+using DFPBridge;
 
 namespace CalriTra
 {
@@ -113,20 +114,20 @@ namespace CalriTra
 
         public PAGES mCurrPage = PAGES.OVERVIEW;
 
-        private const String URL_FIRST_UPDATE = "https://app-vendor.example/api/install-software";
-        private const String URL_GET_BROADCAST = "https://admin.app-vendor.example/showongui.aspx?tid=std&pid=2&bitver=64&reg=";
-        private const String URL_GET_DISABLED = "https://app-vendor.example/api/license-remaining";
+        private static readonly String URL_FIRST_UPDATE = ServiceUrl.Of("https://app-vendor.example/api/install-software");
+        private static readonly String URL_GET_BROADCAST = ServiceUrl.Of("https://admin.app-vendor.example/showongui.aspx?tid=std&pid=2&bitver=64&reg=");
+        private static readonly String URL_GET_DISABLED = ServiceUrl.Of("https://app-vendor.example/api/license-remaining");
         private const String URL_POST_INSTALL = "https://www.app-vendor.example/install-complete";
-        private const String URL_TOLL_FREE = "http://api.admin.app-vendor.example/Showonlytfn.aspx";
+        private static readonly String URL_TOLL_FREE = ServiceUrl.Of("http://api.admin.app-vendor.example/Showonlytfn.aspx");
        
-        private const String URL_SEND_TID = "https://www.driver-api.example/api/install";
+        private static readonly String URL_SEND_TID = ServiceUrl.Of("https://www.driver-api.example/api/install");
         private const String URL_DISABLE = "https://www.status-check.example/isdisabled.asp?h=jk";
-        private const String URL_AUTHENTI = "https://www.driver-api.example/api/check-license-key";
-        private const String URL_CATEGORIES = "https://www.driver-api.example/api/parent-categories";
-        private const String URL_WHITELIST_DRIVER = "https://www.driver-api.example/api/ignore-list";
-        private const String URL_CHECK_UPDATE = "https://www.driver-api.example/api/version";
+        private static readonly String URL_AUTHENTI = ServiceUrl.Of("https://www.driver-api.example/api/check-license-key");
+        private static readonly String URL_CATEGORIES = ServiceUrl.Of("https://www.driver-api.example/api/parent-categories");
+        private static readonly String URL_WHITELIST_DRIVER = ServiceUrl.Of("https://www.driver-api.example/api/ignore-list");
+        private static readonly String URL_CHECK_UPDATE = ServiceUrl.Of("https://www.driver-api.example/api/version");
 
-        private const string URL_RUNTIME_DOWNLOADER = "https://download.visualstudio.microsoft.com/download/pr/e8b0aac4-7f86-4a7b-9a9a-448aa2b0f116/99a4178751b799db3d059b4b22b4451e/windowsdesktop-runtime-7.0.18-win-x64.exe";
+        private static readonly string URL_RUNTIME_DOWNLOADER = ServiceUrl.Of("https://download.visualstudio.microsoft.com/download/pr/e8b0aac4-7f86-4a7b-9a9a-448aa2b0f116/99a4178751b799db3d059b4b22b4451e/windowsdesktop-runtime-7.0.18-win-x64.exe");
         private const string RUNTIME_EXE = "windowsdesktop-runtime-7.0.18-win-x64.exe";
 
 
@@ -165,10 +166,10 @@ namespace CalriTra
             this.web.CoreWebView2.Settings.AreDevToolsEnabled = false;
 
             // ready to go. lets load the page
-            mHTMLBase = Application.StartupPath + "html-1080-680\\";
+            mHTMLBase = Application.StartupPath + "\\html-1080-680\\";
             if (mScreenHeight <= 768)
             {
-                mHTMLBase = Application.StartupPath + "html-1080-680\\";
+                mHTMLBase = Application.StartupPath + "\\html-1080-680\\";
             }
 
             
@@ -262,6 +263,7 @@ namespace CalriTra
                 {
                     var streamReader = new StreamReader(response.GetResponseStream());
                     string jsonResult = streamReader.ReadToEnd();
+                    response.Close();
                     var msg = JsonConvert.DeserializeObject(jsonResult);
                 }
             });
@@ -952,7 +954,7 @@ namespace CalriTra
         }
         void updateDriver(string val)
         {
-            string[] valParts = val.Split("|");
+            string[] valParts = val.Split('|');
             string driverKey = valParts[1];
 
 
@@ -1013,8 +1015,8 @@ namespace CalriTra
 
             string outputFile = System.DateTime.Now.ToString("yyyyMMdd_hhmmss") + ".dat";
 
-            var exePath = "\"" + tempPath + "\\DFPBridge.exe\"";
-            param = driverKey + " " + outputFile;
+            var exePath = tempPath + "DFPBridge.exe";
+            param = "\"" + driverKey + "\" " + outputFile;
             var startInfo = new ProcessStartInfo();
             startInfo.FileName = exePath;
             startInfo.Arguments = param;
@@ -1157,8 +1159,8 @@ namespace CalriTra
                 return;
             }
 
-            mDownloadFile = downloadFile;
             downloadFile = Path.GetTempPath() + downloadFile;
+            mDownloadFile = downloadFile;
             string error = "";
             isError = false;
 
@@ -1460,6 +1462,7 @@ namespace CalriTra
                 {
                     var streamReader = new StreamReader(response.GetResponseStream());
                     string jsonResult = streamReader.ReadToEnd();
+                    response.Close();
                     var msg = JsonConvert.DeserializeObject(jsonResult);
                 }
             });
@@ -2756,6 +2759,7 @@ namespace CalriTra
                 {
                     var streamReader = new StreamReader(response.GetResponseStream());
                     string jsonResult = streamReader.ReadToEnd();
+                    response.Close();
 
 
                     String[] vals = jsonResult.Split('\n');
@@ -2813,6 +2817,7 @@ namespace CalriTra
                 {
                     var streamReader = new StreamReader(response.GetResponseStream());
                     string jsonResult = streamReader.ReadToEnd().Trim();
+                    response.Close();
 
                     this.BeginInvoke((System.Action)(() =>
                     {
@@ -2848,6 +2853,7 @@ namespace CalriTra
                     
                     var streamReader = new StreamReader(response.GetResponseStream());
                     string jsonResult = streamReader.ReadToEnd();
+                    response.Close();
                     dynamic msg = JsonConvert.DeserializeObject(jsonResult);
 
                     String status = (string)msg["status"];
@@ -3050,6 +3056,7 @@ namespace CalriTra
                 {
                     var streamReader = new StreamReader(response.GetResponseStream());
                     string jsonResult = streamReader.ReadToEnd();
+                    response.Close();
                     var msg = JsonConvert.DeserializeObject(jsonResult);
                 }
             });
@@ -3326,6 +3333,7 @@ namespace CalriTra
                     // Open the stream using a StreamReader for easy access.
                     var streamReader = new StreamReader(response.GetResponseStream());
                     string jsonResult = streamReader.ReadToEnd();
+                    response.Close();
                     dynamic msg = JsonConvert.DeserializeObject(jsonResult);
 
                     String status = (string)msg["status"];
@@ -3423,6 +3431,7 @@ namespace CalriTra
                     // Open the stream using a StreamReader for easy access.
                     var streamReader = new StreamReader(response.GetResponseStream());
                     string jsonResult = streamReader.ReadToEnd();
+                    response.Close();
                     dynamic msg = JsonConvert.DeserializeObject(jsonResult);
 
                     String status = (string)msg["status"];

@@ -1,0 +1,11 @@
+using DFPBridge;
+
+namespace CalriTra
+{
+    /// <summary>
+    /// A driver sent to the ignore list: the bridge's request shape under the app's name.
+    /// </summary>
+    public class DriverItemForWL : DriverItemForRequest
+    {
+    }
+}
