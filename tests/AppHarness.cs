@@ -37,7 +37,8 @@ namespace Tests
                             IntPtr handle = form.Handle;
                             host = form;
                             ready.Set();
-                            Application.Run();
+                            // Application.Exit (the update job) ends a loop; the next one starts
+                            while (true) Application.Run();
                         });
                         thread.SetApartmentState(ApartmentState.STA);
                         thread.IsBackground = true;

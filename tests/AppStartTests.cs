@@ -76,7 +76,12 @@ namespace Tests
             using (App app = new App())
             {
                 Assert.True(app.Shows("toggleControlsForRegistration(true);"));
+                // the licence stand-in refuses every licence, so the app clears it
+                Assert.StartsWith("Your License for One Click Driver has been disabled.", Ui.Answer());
+                Assert.True(StandIns.WaitFor(() => Common.getRegistration().hash == ""));
             }
+
+            Common.setRegistration("a@b.c", "KEY", Common.HASHKEYVALUE);
 
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\" + Common.APP_NAME))
             {

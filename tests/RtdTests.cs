@@ -17,18 +17,23 @@ namespace Tests
         [Fact]
         public void DownloadsRunsTheInstallerThenStartsTheApp()
         {
-            Process rtd = Process.Start(new ProcessStartInfo("mono", "\"" + StandIns.Bin + "RTD.exe\" " + StandIns.BaseUrl
-                + "/x/setup.exe setup.exe \"Downloading files\" -scan") { UseShellExecute = false });
+            // a temp folder of its own, so that the app it starts leaves its signal files there
+            string temp = StandIns.Temp + "rtd-test/";
+            Directory.CreateDirectory(temp);
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + StandIns.Bin + "RTD.exe\" " + StandIns.BaseUrl
+                + "/x/setup.exe setup.exe \"Downloading files\" -scan") { UseShellExecute = false };
+            start.EnvironmentVariables["TMPDIR"] = temp;
             try
             {
-                Assert.True(rtd.WaitForExit(30000));
-                Assert.True(File.Exists(StandIns.Temp + "setup.exe"));
-                Assert.Contains("setup.exe /quiet", StandIns.StandInsLog);
+                Assert.True(Process.Start(start).WaitForExit(30000));
+                Assert.True(File.Exists(temp + "setup.exe"));
+                Assert.Contains("setup.exe /quiet", File.ReadAllText(temp + "stand-ins.log"));
                 Assert.True(StandIns.WaitFor(appRunsWithScan));
             }
             finally
             {
                 Process.Start("pkill", "-f OneClickDriver.exe").WaitForExit();
+                Directory.Delete(temp, true);
             }
         }
     }

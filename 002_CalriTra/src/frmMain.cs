@@ -2727,7 +2727,7 @@ namespace CalriTra
 
         private void MTimBroadcast_Tick(object sender, EventArgs e)
         {
-            this.mTimBroadcast.Enabled = false;
+            ((System.Windows.Forms.Timer)sender).Enabled = false;
             getBroadcast();
         }
         
