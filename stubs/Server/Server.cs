@@ -84,21 +84,12 @@ namespace Server
                 {
                     Send(res, 400, "text/plain", Encoding.UTF8.GetBytes("bad request: " + e.Message));
                 }
-                catch (BadRequest e)
-                {
-                    Send(res, 400, "text/plain", Encoding.UTF8.GetBytes("bad request: " + e.Message));
-                }
             }
             catch (Exception e)
             {
                 Log("error: " + e.Message);
                 try { Send(res, 500, "text/plain", Encoding.UTF8.GetBytes(e.Message)); } catch { }
             }
-        }
-
-        class BadRequest : Exception
-        {
-            public BadRequest(string m) : base(m) { }
         }
 
         static void Route(HttpListenerRequest req, HttpListenerResponse res, string body)
@@ -123,7 +114,7 @@ namespace Server
 
             if (post && path == "/api/driver-dump")
             {
-                string ids = (string)BodyObject(body)["hardware_id"] ?? "";
+                string ids = (string)JObject.Parse(body)["hardware_id"] ?? "";
                 var items = new JArray();
                 var seen = new HashSet<string>();
                 foreach (string id in SplitIds(ids))
@@ -141,7 +132,7 @@ namespace Server
             }
             else if (post && path == "/api/hardware-detail")
             {
-                string id = (string)BodyObject(body)["hardware_id"] ?? "";
+                string id = (string)JObject.Parse(body)["hardware_id"] ?? "";
                 JProperty entry = FindExact(drivers, id);
                 string file = entry == null ? null : (string)entry.Value["file"];
                 if (string.IsNullOrEmpty(file))
@@ -161,26 +152,16 @@ namespace Server
             }
             else if (post && path == "/api/parent-categories")
             {
-                string ids = (string)BodyObject(body)["hardware_id"] ?? "";
-                var counts = new List<KeyValuePair<string, int>>();
-                foreach (string id in SplitIds(ids))
-                {
-                    JProperty entry = drivers.Properties().FirstOrDefault(
-                        p => id.StartsWith(p.Name, StringComparison.OrdinalIgnoreCase));
-                    if (entry == null) continue;
-                    string cls = (string)entry.Value["driver_class"] ?? "";
-                    int i = counts.FindIndex(kv => kv.Key == cls);
-                    if (i < 0) counts.Add(new KeyValuePair<string, int>(cls, 1));
-                    else counts[i] = new KeyValuePair<string, int>(cls, counts[i].Value + 1);
-                }
-                var arr = new JArray(counts.Select(kv => new JObject(
-                    new JProperty("category_name", kv.Key),
-                    new JProperty("no_of_drivers", kv.Value))));
+                string ids = (string)JObject.Parse(body)["hardware_id"] ?? "";
+                var arr = new JArray(SplitIds(ids)
+                    .Select(id => drivers.Properties().FirstOrDefault(p => id.StartsWith(p.Name, StringComparison.OrdinalIgnoreCase)))
+                    .Where(entry => entry != null)
+                    .GroupBy(entry => (string)entry.Value["driver_class"] ?? "")
+                    .Select(g => new JObject(new JProperty("category_name", g.Key), new JProperty("no_of_drivers", g.Count()))));
                 SendJson(res, new JObject(new JProperty("success", true), new JProperty("categories", arr)));
             }
             else if (post && path == "/api/check-license-key")
             {
-                BodyObject(body);
                 SendJson(res, new JObject(
                     new JProperty("status", "False"),
                     new JProperty("message", "The licence key is not valid.")));
@@ -224,17 +205,6 @@ namespace Server
         {
             try { return JObject.Parse(File.ReadAllText(catalogPath)); }
             catch (JsonException e) { throw new InvalidDataException("catalogue " + catalogPath + ": " + e.Message); }
-        }
-
-        static JObject BodyObject(string body)
-        {
-            if (string.IsNullOrWhiteSpace(body)) throw new BadRequest("empty body");
-            JObject o = JToken.Parse(body) as JObject;
-            if (o == null) throw new BadRequest("body is not a JSON object");
-            JToken id = o["hardware_id"];
-            if (id != null && id.Type != JTokenType.String && id.Type != JTokenType.Null)
-                throw new BadRequest("hardware_id is not a string");
-            return o;
         }
 
         static IEnumerable<string> SplitIds(string ids)

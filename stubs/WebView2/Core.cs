@@ -17,20 +17,10 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2Environment
     {
-        private CoreWebView2Environment(string browserExecutableFolder, string userDataFolder)
-        {
-            BrowserExecutableFolder = browserExecutableFolder;
-            UserDataFolder = userDataFolder;
-        }
-
-        public string BrowserExecutableFolder { get; }
-
-        public string UserDataFolder { get; }
-
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder,
             string userDataFolder, CoreWebView2EnvironmentOptions options)
         {
-            return Task.FromResult(new CoreWebView2Environment(browserExecutableFolder, userDataFolder));
+            return Task.FromResult(new CoreWebView2Environment());
         }
     }
 
