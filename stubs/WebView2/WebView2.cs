@@ -167,21 +167,7 @@ namespace Microsoft.Web.WebView2.WinForms
         {
             pageCode = "";
             string path = LocalPath(uri);
-            if (path == null)
-            {
-                Source = null;
-                AppendLog("Cannot show (only local files are supported): " + uri);
-                return false;
-            }
-
-            try
-            {
-                Source = new Uri("file://" + path);
-            }
-            catch (UriFormatException)
-            {
-                Source = null;
-            }
+            Source = new Uri("file://" + path);
 
             if (!File.Exists(path))
             {
@@ -194,10 +180,7 @@ namespace Microsoft.Web.WebView2.WinForms
             string folder = Path.GetDirectoryName(path);
             foreach (Match m in Regex.Matches(html, @"<script\b[^>]*\bsrc\s*=\s*[""']([^""']+)[""']", RegexOptions.IgnoreCase))
             {
-                string src = m.Groups[1].Value;
-                if (src.Contains("://") || src.StartsWith("//"))
-                    continue;
-                string file = Path.Combine(folder, CleanPath(src).TrimStart('/'));
+                string file = Path.Combine(folder, CleanPath(m.Groups[1].Value));
                 if (File.Exists(file))
                     code.AppendLine().Append(File.ReadAllText(file));
                 else
@@ -218,16 +201,7 @@ namespace Microsoft.Web.WebView2.WinForms
         // path separator: "file:///home/x/bin\html\/index.html" -> "/home/x/bin/html/index.html".
         private static string LocalPath(string uri)
         {
-            if (uri == null || !uri.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
-                return null;
-            string path = uri.Substring("file:".Length);
-            int end = path.IndexOfAny(new[] { '?', '#' });
-            if (end >= 0)
-                path = path.Substring(0, end);
-            path = Uri.UnescapeDataString(CleanPath(path));
-            if (Regex.IsMatch(path, "^/[A-Za-z]:/"))
-                path = path.Substring(1);
-            return path;
+            return Uri.UnescapeDataString(CleanPath(uri.Substring("file:".Length)));
         }
 
         private static string CleanPath(string path)
