@@ -64,12 +64,15 @@ namespace Tests
         {
             Form box = null;
             Assert.True(StandIns.WaitFor(() => (box = OpenForms().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null, seconds), "no message box");
-            return Get(() =>
+            string answered = Get(() =>
             {
                 string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
                 box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
                 return text;
             });
+            // the next step starts once the box's own loop has ended
+            Assert.True(StandIns.WaitFor(() => !OpenForms().Contains(box)), "message box still open");
+            return answered;
         }
     }
 
@@ -79,12 +82,15 @@ namespace Tests
         public frmMain Main;
         public WebView2 Web;
 
-        public App(string par = "")
+        /// <param name="broadcast">false: the broadcast counts as checked, so no broadcast timer
+        /// outlives the test and writes to the registry while the next one runs</param>
+        public App(string par = "", bool broadcast = false)
         {
             Ui.Run(() =>
             {
                 Main = new frmMain(par);
                 Web = Field<WebView2>("web");
+                typeof(frmMain).GetField("mBroadcastHasBeenChecked", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Main, !broadcast);
             });
             // Load may show a message box, so the window is shown without waiting
             Ui.Post(() => Main.Show());

@@ -69,6 +69,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ScanThreadStoresCountsWhileTheWindowReadsSettings()
+        {
+            System.Threading.Tasks.Task scan = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (int i = 0; i < 1000; i++) Common.updateCounts(0, i, 0);
+            });
+            for (int i = 0; i < 1000; i++) Common.getSettings();
+            scan.Wait();
+            Assert.Equal(999, Common.getScanCounts().outOfDate);
+        }
+
+        [Fact]
         public void RegistrationCountsOnlyUntilItExpires()
         {
             Common.setRegistration("a@b.c", "KEY", Common.HASHKEYVALUE);

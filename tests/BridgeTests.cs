@@ -38,7 +38,7 @@ namespace Tests
             Assert.Equal(@"USB\VID_1234&PID_5678&REV_0100", cam.hardwareID);
             Assert.Equal(@"USB\VID_1234&PID_5678&MI_00\6&2A5B3C4D&0&0000", cam.deviceID);
             Assert.Equal("", drivers["Microsoft ACPI-Compliant Control Method Battery"].status);
-            Assert.Contains(@"""hardware_id"":""PCI\\VEN_8086&DEV_9BC4,HDAUDIO\\FUNC_01&VEN_10EC,USB\\VID_1234&PID_5678,ACPI\\PNP0C0A,", StandIns.Requests);
+            Assert.True(StandIns.WaitFor(() => StandIns.Requests.Contains(@"""hardware_id"":""PCI\\VEN_8086&DEV_9BC4,HDAUDIO\\FUNC_01&VEN_10EC,USB\\VID_1234&PID_5678,ACPI\\PNP0C0A,")));
             Assert.False(File.Exists(Temp + "DFPError.txt"));
         }
 
@@ -72,7 +72,7 @@ namespace Tests
             string found = lookUp(@"PCI\VEN_8086&DEV_9BC4&SUBSYS_09C41028&REV_05");
             Assert.Contains(@"""success"":true", found);
             Assert.Contains(StandIns.BaseUrl + "/files/intel-gfx.exe", found);
-            Assert.Contains(@"""hardware_id"":""PCI\\VEN_8086&DEV_9BC4"",", StandIns.Requests);
+            Assert.True(StandIns.WaitFor(() => StandIns.Requests.Contains(@"""hardware_id"":""PCI\\VEN_8086&DEV_9BC4"",")));
 
             Assert.Equal(@"{""success"":false}", lookUp(@"PCI\VEN_1234&DEV_0000&SUBSYS_0"));
         }
@@ -81,7 +81,7 @@ namespace Tests
         public void LookUpWithoutShorteningSendsTheWholeId()
         {
             Assert.Equal("", new DFPBridge.DFPBridge().fixEDDriverNew("out.dat", @"USB\VID_1234&PID_5678&REV_0100"));
-            Assert.Contains(@"""hardware_id"":""USB\\VID_1234&PID_5678&REV_0100""", StandIns.Requests);
+            Assert.True(StandIns.WaitFor(() => StandIns.Requests.Contains(@"""hardware_id"":""USB\\VID_1234&PID_5678&REV_0100""")));
         }
     }
 }

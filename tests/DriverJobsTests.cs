@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -70,9 +71,10 @@ namespace Tests
         public void StopScanReturnsToTheOverview()
         {
             int from = StandIns.Requests.Length;
-            using (App app = new App())
+            using (App app = new App(broadcast: true))
             {
-                Assert.True(StandIns.WaitFor(() => StandIns.Requests.Substring(from).Contains("/showongui.aspx")));
+                // every start-up request is in before the service goes
+                Assert.True(StandIns.WaitFor(() => new[] { "/Showonlytfn.aspx", "/api/version", "/showongui.aspx" }.All(StandIns.Requests.Substring(from).Contains)));
                 // a service that holds the scan's request until the scan was stopped
                 StandIns.StopServer();
                 TcpListener held = new TcpListener(IPAddress.Loopback, new Uri(StandIns.BaseUrl).Port);
@@ -86,7 +88,8 @@ namespace Tests
                         Assert.True(app.OnPage("index.html"));
                         byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 14\r\nConnection: close\r\n\r\n{\"data\":false}");
                         client.GetStream().Write(answer, 0, answer.Length);
-                        Assert.True(StandIns.WaitFor(() => !app.Field<bool>("inProcess")));
+                        // the stopped scan still ends: its answer is dropped and the overview stays
+                        Assert.True(StandIns.WaitFor(() => !app.Field<bool>("mScanWasStopped")));
                     }
                 }
                 finally
@@ -162,7 +165,7 @@ namespace Tests
                 Assert.StartsWith("The downloaded driver will now start installation.", Ui.Answer());
                 Assert.True(StandIns.WaitFor(() => StandIns.StandInsLog.Contains("testdriver.exe")));
                 Assert.True(app.Shows("updateDriverElement('drv1','Updated', false);"));
-                Assert.Contains("\"hardware_id\":\"PCI\\\\VEN_8086&DEV_9BC4\"", StandIns.Requests);
+                Assert.True(StandIns.WaitFor(() => StandIns.Requests.Contains("\"hardware_id\":\"PCI\\\\VEN_8086&DEV_9BC4\"")));
 
                 // the catalogue has no file for the network adapter
                 app.Send("updateDriver", "drv3|PCI~VEN_10EC&DEV_8168&SUBSYS_08671028&REV_15~4&1B2C3D4E&0&00E1");

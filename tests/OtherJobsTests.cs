@@ -17,9 +17,9 @@ namespace Tests
 
         public OtherJobsTests() { StandIns.Clean(); }
 
-        static App loaded(string par = "")
+        static App loaded(string par = "", bool broadcast = false)
         {
-            App app = new App(par);
+            App app = new App(par, broadcast);
             Assert.True(app.Shows("updateInfo("));
             return app;
         }
@@ -226,16 +226,13 @@ namespace Tests
         [Fact]
         public void BroadcastShowsOnceAsABalloon()
         {
-            // a window closed by an earlier test may still have its broadcast timer running
-            System.Threading.Thread.Sleep(3500);
-            StandIns.Clean();
-            using (App app = loaded())
+            using (App app = loaded(broadcast: true))
             {
                 Assert.True(StandIns.WaitFor(() => Ui.Get(() => app.Field<NotifyIcon>("notifyIcon1").BalloonTipTitle) == "New driver catalogue"));
                 Assert.Equal("b-001", Common.getLastBroadcastId());
             }
             int from = StandIns.Requests.Length;
-            using (App app = loaded())
+            using (App app = loaded(broadcast: true))
             {
                 Assert.True(StandIns.WaitFor(() => StandIns.Requests.Substring(from).Contains("/showongui.aspx")));
                 System.Threading.Thread.Sleep(500);

@@ -92,7 +92,12 @@ namespace Tests
                 File.Delete(Temp + f);
             }
             if (Directory.Exists(Temp + "schtasks")) Directory.Delete(Temp + "schtasks", true);
-            Registry.CurrentUser.DeleteSubKeyTree("Software\\One Click Driver", false);
+            // a value the last test's app saves on another thread may land in the key while it is deleted
+            for (int tries = 1; ; tries++)
+            {
+                try { Registry.CurrentUser.DeleteSubKeyTree("Software\\One Click Driver", false); break; }
+                catch (IOException) when (tries < 10) { Thread.Sleep(100); }
+            }
             using (RegistryKey run = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run"))
             {
                 run.DeleteValue("One Click Driver", false);

@@ -61,8 +61,13 @@ namespace CalriTra
 
         ////////////////      REGISTRY
 
+        // The scan thread and the window both read and write the values; Mono's registry
+        // is not safe for that without a lock.
+        private static readonly object registryLock = new object();
+
         private static string getValue(string name, string defaultValue = "")
         {
+            lock (registryLock)
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\" + APP_NAME))
             {
                 return (string)key.GetValue(name, defaultValue);
@@ -71,6 +76,7 @@ namespace CalriTra
 
         private static void setValue(string name, string value)
         {
+            lock (registryLock)
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\" + APP_NAME))
             {
                 key.SetValue(name, value ?? "");

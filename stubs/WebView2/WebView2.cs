@@ -37,7 +37,6 @@ namespace Microsoft.Web.WebView2.WinForms
             log.ScrollBars = ScrollBars.Both;
             log.WordWrap = false;
             log.BackColor = Color.White;
-            log.Font = new Font(FontFamily.GenericMonospace, 9f);
             log.Dock = DockStyle.Fill;
 
             input = new TextBox();
