@@ -11,7 +11,6 @@ namespace CalriTra
     /// </summary>
     public class dlgAlertBase : Form
     {
-        protected const string APP_NAME = "One Click Driver";
         private const int MARGIN = 12;
 
         protected frmMain mMain;
@@ -40,7 +39,7 @@ namespace CalriTra
             this.lblTitle.Location = new Point(MARGIN, 10);
             this.lblTitle.Name = "lblTitle";
             this.lblTitle.Size = new Size(336, 20);
-            this.lblTitle.Text = APP_NAME;
+            this.lblTitle.Text = Common.APP_NAME;
             // 
             // lblMessage
             // 
@@ -82,7 +81,7 @@ namespace CalriTra
             this.Name = "dlgAlertBase";
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.Manual;
-            this.Text = APP_NAME;
+            this.Text = Common.APP_NAME;
             this.TopMost = true;
             this.Load += new EventHandler(this.dlgAlertBase_Load);
             this.FormClosed += new FormClosedEventHandler(this.dlgAlertBase_FormClosed);

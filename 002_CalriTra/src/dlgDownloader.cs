@@ -14,7 +14,6 @@ namespace CalriTra
     /// </summary>
     public class dlgDownloader : Form
     {
-        private const string APP_NAME = "One Click Driver";
 
         private string mURL;
         private string mFileName;
@@ -59,7 +58,7 @@ namespace CalriTra
             this.Name = "dlgDownloader";
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterScreen;
-            this.Text = APP_NAME;
+            this.Text = Common.APP_NAME;
             this.Shown += new EventHandler(this.dlgDownloader_Shown);
             this.FormClosing += new FormClosingEventHandler(this.dlgDownloader_FormClosing);
             this.ResumeLayout(false);
@@ -129,7 +128,7 @@ namespace CalriTra
             {
                 this.onUI(() =>
                 {
-                    MessageBox.Show(ex.Message, APP_NAME);
+                    MessageBox.Show(ex.Message, Common.APP_NAME);
                     this.finish();
                 });
             }

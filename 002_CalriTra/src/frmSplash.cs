@@ -9,7 +9,6 @@ namespace CalriTra
     /// </summary>
     public class frmSplash : Form
     {
-        private const string APP_NAME = "One Click Driver";
         private const int SPLASH_MS = 2000;
 
         private System.ComponentModel.IContainer components = null;
@@ -46,7 +45,7 @@ namespace CalriTra
             this.lblAppName.Location = new Point(0, 40);
             this.lblAppName.Name = "lblAppName";
             this.lblAppName.Size = new Size(380, 40);
-            this.lblAppName.Text = APP_NAME;
+            this.lblAppName.Text = Common.APP_NAME;
             this.lblAppName.TextAlign = ContentAlignment.MiddleCenter;
             // 
             // lblLoading
@@ -73,7 +72,7 @@ namespace CalriTra
             this.Name = "frmSplash";
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterScreen;
-            this.Text = APP_NAME;
+            this.Text = Common.APP_NAME;
             this.Load += new EventHandler(this.frmSplash_Load);
             this.ResumeLayout(false);
         }
