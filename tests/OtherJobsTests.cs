@@ -79,7 +79,9 @@ namespace Tests
                 Assert.True(app.Shows("showModalAlert(\"Settings Saved!\");"));
                 Assert.Equal(Common.SCHEDULE_ONCE, Common.getSettings().scheduleType);
                 Assert.EndsWith(" -scan /SC ONCE /SD " + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy") + " /ST 10:30:00\n", task("OCDScan"));
-                Assert.EndsWith("RenraTo.exe\"", runValue(Common.APP_NAME));
+                string entry = runValue(Common.APP_NAME).Trim('"');
+                Assert.True(File.Exists(entry));
+                Assert.Equal(AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(entry) + Path.DirectorySeparatorChar);
 
                 int from = app.Log.Length;
                 app.Send("updateSettings", settings("3", day, "10:30", "1", "08:00", "0"));

@@ -3187,7 +3187,7 @@ namespace CalriTra
             
             if (this.mSettings.runAtStartup == "1")
             {
-                string path = AppDomain.CurrentDomain.BaseDirectory + "RenraTo.exe"; 
+                string path = AppDomain.CurrentDomain.BaseDirectory + "OneClickDriver.exe"; 
                 Common.runOnStartup(Common.APP_NAME, path);
             }
             else
