@@ -170,6 +170,17 @@ namespace Tests
                 // the catalogue has no file for the network adapter
                 app.Send("updateDriver", "drv3|PCI~VEN_10EC&DEV_8168&SUBSYS_08671028&REV_15~4&1B2C3D4E&0&00E1");
                 Assert.Equal(" Error driver file could not be downloaded.", Ui.Answer());
+
+                // a download the server does not have ends in an error and frees the next update, an MSI goes to msiexec
+                string catalogue = File.ReadAllText(StandIns.Catalogue);
+                StandIns.WithCatalogue(catalogue.Replace("contoso-cam.exe", "contoso-cam.cab").Replace("intel-gfx.exe", "intel-gfx.msi"), () =>
+                {
+                    app.Send("updateDriver", "drv2|USB~VID_1234&PID_5678&MI_00~6&2A5B3C4D&0&0000");
+                    Assert.Equal("Error-The remote server returned an error: (404) Not Found.", Ui.Answer());
+                    app.Send("updateDriver", IntelRow);
+                    Assert.StartsWith("The downloaded driver will now start installation.", Ui.Answer());
+                    Assert.True(StandIns.WaitFor(() => StandIns.StandInsLog.Contains("msiexec.exe /i " + StandIns.Temp + "testdriver.msi")));
+                });
             }
         }
 

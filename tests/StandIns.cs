@@ -35,7 +35,7 @@ namespace Tests
             "DriverResultsNew.txt", "DFPError.txt", "DFPBridge.exe", "DFPBridge.exe.config", "Newtonsoft.Json.dll",
             "stand-ins.log", "setup.exe", "testdriver.exe", "alert1.dup", "alert2.dup", "alert3.dup", "scan.dup",
             "restore.dup", "EDDriverFix2Setup_STD.zip", "RenraToSetup_STD.exe", "windowsdesktop-runtime-7.0.18-win-x64.exe",
-            "out.dat", "test-devices.csv" };
+            "out.dat", "test-devices.csv", "testdriver.cab", "testdriver.msi" };
 
         public StandIns()
         {
@@ -61,6 +61,20 @@ namespace Tests
             server.Start();
             server.BeginOutputReadLine();
             Assert.True(WaitFor(() => Requests.Substring(lines).Contains("listening")), "server did not start");
+        }
+
+        /// <summary>Runs the action while the server reads <paramref name="text"/> as its catalogue.</summary>
+        public static void WithCatalogue(string text, Action action)
+        {
+            File.WriteAllText(Catalogue, text);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                File.Copy(Root + "stubs/data/catalogue.json", Catalogue, true);
+            }
         }
 
         public static void StopServer()

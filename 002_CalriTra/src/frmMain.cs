@@ -1209,7 +1209,22 @@ namespace CalriTra
                 {
                     String downPer = e.ProgressPercentage.ToString() + "%";
                 this.web.ExecuteScriptAsync("updateProgress(\"" + downPer + "\");");
-                if ((e.ProgressPercentage == 100) && (this.mStartedInstaller == false))
+                }));
+
+        }
+
+        private void Client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+        {
+                this.BeginInvoke((System.Action)(() =>
+                {
+                if (e.Error != null || e.Cancelled)
+                    {
+                        this.web.ExecuteScriptAsync("toggleProgress(false);");
+                        this.inProcess = false;
+                        this.web.ExecuteScriptAsync("toggleControlsForUpdate(true);");
+                        MessageBox.Show("Error-" + e.Error?.Message, Common.APP_NAME);
+                    }
+                else if (this.mStartedInstaller == false)
                     {
                         this.mStartedInstaller = true;
 
@@ -1221,11 +1236,6 @@ namespace CalriTra
                         this.runDriverInstaller(this.mDownloadFile);
                     }
                 }));
-
-        }
-
-        private void Client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
-        {
         }
 
         private void runDriverInstaller(String file)
@@ -1367,8 +1377,8 @@ namespace CalriTra
             {
                 MessageBox.Show("The downloaded driver will now start installation. Some drivers may require a Windows restart to complete the installation", Common.APP_NAME);
                 var startInfo = new ProcessStartInfo();
-                startInfo.FileName = file;
-                startInfo.Arguments = "";
+                startInfo.FileName = "msiexec.exe";
+                startInfo.Arguments = "/i \"" + file + "\"";
                 startInfo.UseShellExecute = false;
                 startInfo.CreateNoWindow = true;
 
@@ -1386,6 +1396,7 @@ namespace CalriTra
                 catch (Exception e)
                 {
                     isError = true;
+                    error = e.Message;
                 }
                 if (isError)
                 {
@@ -3340,9 +3351,9 @@ namespace CalriTra
                     String ver = (string)msg["version"];
 
                     downloadURL = (string)msg["url"];
-                    int onlineVersion = Convert.ToInt32(ver.Replace('.', '0'));
-                    int localVersion = Convert.ToInt32(Common.APP_VERSION.Replace('.', '0'));
-                    if (Convert.ToInt32(ver.Replace('.','0')) > localVersion)
+                    Version onlineVersion = new Version(ver);
+                    Version localVersion = new Version(Common.APP_VERSION);
+                    if (onlineVersion > localVersion)
                     {
                         this.BeginInvoke((System.Action)(() =>
                         {
@@ -3438,9 +3449,9 @@ namespace CalriTra
                     String ver = (string)msg["version"];
 
                     downloadURL = (string)msg["url"];
-                    int onlineVersion = Convert.ToInt32(ver.Replace('.', '0'));
-                    int localVersion = Convert.ToInt32(Common.APP_VERSION.Replace('.', '0'));
-                    if (Convert.ToInt32(ver.Replace('.', '0')) > localVersion)
+                    Version onlineVersion = new Version(ver);
+                    Version localVersion = new Version(Common.APP_VERSION);
+                    if (onlineVersion > localVersion)
                     {
                         this.BeginInvoke((System.Action)(() =>
                         {
@@ -3505,12 +3516,12 @@ namespace CalriTra
                 try
                 {
                     var request = (HttpWebRequest)WebRequest.Create(url);
-                    var response = (HttpWebResponse)request.GetResponse();
+                    using var response = (HttpWebResponse)request.GetResponse();
 
-                    var responseStream = response.GetResponseStream();
+                    using var responseStream = response.GetResponseStream();
                     String tempPath = Path.GetTempPath();
                     var path = tempPath + "EDDriverFix2Setup_STD.zip";
-                    var fileStream = new FileStream(path, FileMode.Create);
+                    using var fileStream = new FileStream(path, FileMode.Create);
 
                     long fileSize = response.ContentLength;
                     long bytesDone = 0;

@@ -98,7 +98,7 @@ namespace Server
             bool get = req.HttpMethod == "GET", post = req.HttpMethod == "POST";
             string baseUrl = req.Url.GetLeftPart(UriPartial.Authority);
 
-            if (get && path.EndsWith(".exe"))
+            if (get && (path.EndsWith(".exe") || path.EndsWith(".msi")))
             {
                 Send(res, 200, "application/octet-stream", SetupBytes());
                 return;
