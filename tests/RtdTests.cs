@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using RTD;
 using Xunit;
 
 namespace Tests
@@ -35,6 +37,12 @@ namespace Tests
                 Process.Start("pkill", "-f OneClickDriver.exe").WaitForExit();
                 Directory.Delete(temp, true);
             }
+
+            // a URL that fails at once, while the window is still busy showing: the error box closes it
+            Form1 form = null;
+            Ui.Run(() => { form = new Form1("setup.exe", "setup.exe", "Downloading files", null); form.Show(); Thread.Sleep(500); });
+            Assert.StartsWith("Invalid URI", Ui.Answer());
+            Assert.True(StandIns.WaitFor(() => Ui.Get(() => form.IsDisposed)), "the window stayed open");
         }
     }
 }

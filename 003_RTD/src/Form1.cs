@@ -59,10 +59,10 @@ namespace RTD
         // download and execute automatically
         private async Task downloadFile(string url, string target)
         {
+            mDownloading = true;
             BeginInvoke(new Action(() =>
             {
                 prgDown.Value = 0;
-                mDownloading = true;
             }));
             await Task.Run(() =>
             {
@@ -70,8 +70,8 @@ namespace RTD
                 {
                     // enable TLS protocol..
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                    HttpWebResponse res = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(url)).GetResponse();
-                    Stream strm = res.GetResponseStream();
+                    using HttpWebResponse res = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(url)).GetResponse();
+                    using Stream strm = res.GetResponseStream();
                     string tempLocation = Path.GetTempPath();
                     string fPath = tempLocation + target;
                     // file length..
@@ -79,7 +79,7 @@ namespace RTD
                     long cur = 0;
                     // 100 kbytes..
                     byte[] buffer = new byte[102400];
-                    FileStream fs = new FileStream(fPath, FileMode.Create);
+                    using FileStream fs = new FileStream(fPath, FileMode.Create);
                     // 100 kbytes at time..
                     int rd = 0;
                     while ((rd = strm.Read(buffer, 0, buffer.Length)) != 0)
