@@ -56,6 +56,10 @@ namespace Tests
             }
             Assert.True(File.Exists(Temp + "DFPError.txt"));
             Assert.False(File.Exists(Temp + "DriverResultsNew.txt"));
+
+            // a service that answers with an error: the error file tells that answer
+            StandIns.WithCatalogue("{", () => new DFPBridge.DFPBridge().getDriverList("0", "PRODUCT_ID_PLACEHOLDER").Wait());
+            Assert.Contains("(500)", File.ReadAllText(Temp + "DFPError.txt"));
         }
 
         static string lookUp(string hardwareId)
@@ -82,6 +86,11 @@ namespace Tests
         {
             Assert.Equal("", new DFPBridge.DFPBridge().fixEDDriverNew("out.dat", @"USB\VID_1234&PID_5678&REV_0100"));
             Assert.True(StandIns.WaitFor(() => StandIns.Requests.Contains(@"""hardware_id"":""USB\\VID_1234&PID_5678&REV_0100""")));
+
+            // a service that answers with an error: the error comes back and no file is written
+            File.Delete(Temp + "out.dat");
+            StandIns.WithCatalogue("{", () => Assert.StartsWith("Error: ", new DFPBridge.DFPBridge().fixEDDriverNew("out.dat", @"USB\VID_1234&PID_5678&REV_0100")));
+            Assert.False(File.Exists(Temp + "out.dat"));
         }
     }
 }

@@ -47,7 +47,7 @@ namespace DFPBridge
             startInfo.UseShellExecute = false;
             startInfo.CreateNoWindow = true;
             startInfo.RedirectStandardOutput = true;
-            Process process = new Process() { StartInfo = startInfo };
+            using Process process = new Process() { StartInfo = startInfo };
             process.Start();
             // Standard output is redirected but never read, so a command that writes a lot to it
             // could fill the pipe before exit; the export itself goes to the file.
@@ -190,9 +190,9 @@ namespace DFPBridge
 
                                 driverItem.latestVersion = latestVersion;
                                 driverItem.latestDate = itemData.latest_date;
-                                // Manufacturer is overwritten with the service's value, which
-                                // stays null when the service leaves it out.
-                                driverItem.manufacturer = itemData.manufacturer;
+                                // Manufacturer takes the service's value; the local one stays
+                                // when the service leaves it out.
+                                driverItem.manufacturer = itemData.manufacturer ?? driverItem.manufacturer;
                                 driverItem.driverClass = itemData.driver_class;
 
                                 if (versionIsNew)
@@ -429,12 +429,13 @@ namespace DFPBridge
                 try
                 {
                     // Any failure, including HTTP error statuses that WebRequest raises as
-                    // exceptions, leaves the response null and the caller gets "{}".
+                    // exceptions, reaches the caller.
                     hWebResp = (HttpWebResponse)request.GetResponse();
                 }
                 catch (Exception e)
                 {
                     string errMsg = e.Message;
+                    throw;
                 }
                 if (hWebResp != null)
                 {
@@ -481,6 +482,7 @@ namespace DFPBridge
                 catch (Exception e)
                 {
                     string errMsg = e.Message;
+                    throw;
                 }
                 if (hWebResp != null)
                 {
@@ -502,8 +504,8 @@ namespace DFPBridge
                 hardwareId = filterHardwareId(hardwareId);
                 string outfile = Path.GetTempPath() + filename;
 
-                // Blocks on the request; whatever comes back, including "{}" on failure, is
-                // written to the file, and an empty return string means success.
+                // Blocks on the request; the answer is written to the file and an empty return
+                // string means success, while a failed request writes no file and returns the error.
                 string deviceData = Task.Run<string>(async () => await getDeviceInfo(hardwareId)).Result;
                 File.WriteAllText(outfile, deviceData);
 
