@@ -120,19 +120,14 @@ namespace Tests
                 Assert.Equal("Application is up-to-date", Ui.Answer());
                 Assert.True(app.OnPage("index.html"));
 
-                File.WriteAllText(StandIns.Catalogue, catalogue.Replace("\"version\": \"" + Common.APP_VERSION + "\"", "\"version\": \"1.0.1\""));
-                try
+                StandIns.WithCatalogue(catalogue.Replace("\"version\": \"" + Common.APP_VERSION + "\"", "\"version\": \"1.0.1\""), () =>
                 {
                     Ui.Post(() => app.Field<ToolStripMenuItem>("toolStripMenuItemCheck").PerformClick());
                     Assert.Equal("There is a newer version available. Proceed with update?", Ui.Answer("Yes"));
                     Assert.Equal("The updated version will now be installed. This version will terminate.", Ui.Answer());
                     Assert.True(StandIns.WaitFor(() => StandIns.StandInsLog.Contains("RenraToSetup_STD.exe")));
                     Assert.True(StandIns.WaitFor(() => Ui.Get(() => app.Main.IsDisposed)));
-                }
-                finally
-                {
-                    File.WriteAllText(StandIns.Catalogue, catalogue);
-                }
+                });
             }
         }
 
