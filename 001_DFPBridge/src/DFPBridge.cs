@@ -348,18 +348,17 @@ namespace DFPBridge
 
         private string DriverItemToJSON(DriverItemForRequest itemForReq)
         {
-            string retVal = JsonConvert.SerializeObject(itemForReq);
-            return retVal;
+            return JsonConvert.SerializeObject(itemForReq);
         }
 
         private ArrayList JSONToDriverItemArray(string data)
         {
             ArrayList list = new ArrayList();
-            dynamic drverList = JsonConvert.DeserializeObject(data);
-            // The data must be a JSON array; drverList.Count comes from the deserialized array.
-            for (int i = 0; i < drverList.Count; i++)
+            dynamic driverList = JsonConvert.DeserializeObject(data);
+            // The data must be a JSON array; driverList.Count comes from the deserialized array.
+            for (int i = 0; i < driverList.Count; i++)
             {
-                dynamic driv = drverList[i];
+                dynamic driv = driverList[i];
                 DriverItemForRequest drv = new DriverItemForRequest();
                 drv.hardware_id = driv.hardware_id;
 
@@ -430,11 +429,10 @@ namespace DFPBridge
                 {
                     // Any failure, including HTTP error statuses that WebRequest raises as
                     // exceptions, reaches the caller.
-                    hWebResp = (HttpWebResponse)request.GetResponse();
+                    hWebResp = request.GetResponse();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string errMsg = e.Message;
                     throw;
                 }
                 if (hWebResp != null)
@@ -477,11 +475,10 @@ namespace DFPBridge
                 WebResponse hWebResp = null;
                 try
                 {
-                    hWebResp = (HttpWebResponse)request.GetResponse();
+                    hWebResp = request.GetResponse();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string errMsg = e.Message;
                     throw;
                 }
                 if (hWebResp != null)
