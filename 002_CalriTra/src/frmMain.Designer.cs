@@ -141,7 +141,7 @@ namespace CalriTra
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "RenraTo Soft";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmMain_FormClosing);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.frmMain_Load);
             ((System.ComponentModel.ISupportInitialize)(this.web)).EndInit();
             this.contextMenuStrip1.ResumeLayout(false);
             this.ResumeLayout(false);

@@ -35,7 +35,7 @@ using System.Net.Sockets;
 using System.IO.Compression;
 using Task = System.Threading.Tasks.Task;
 using System.Globalization;
-using Formsn = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 using DFPBridge;
 
 namespace CalriTra
@@ -137,11 +137,11 @@ namespace CalriTra
 
             this.mParams = par;
 
-            this.mScreenWidth = Formsn.Screen.PrimaryScreen.Bounds.Width;
-            this.mScreenHeight = Formsn.Screen.PrimaryScreen.Bounds.Height;
+            this.mScreenWidth = WinForms.Screen.PrimaryScreen.Bounds.Width;
+            this.mScreenHeight = WinForms.Screen.PrimaryScreen.Bounds.Height;
         }
 
-        private async void Form1_Load(object sender, EventArgs e)
+        private async void frmMain_Load(object sender, EventArgs e)
         {
             if (this.mParams == "-unreg")
             {
@@ -595,7 +595,7 @@ namespace CalriTra
             }
             else
             {
-                this.fixNox();
+                this.fixNow();
             }
         }
         
@@ -722,10 +722,10 @@ namespace CalriTra
         void viewTotals()
         {
             int errors = this.mScanCounts.missing + this.mScanCounts.outOfDate;
-            String e = errors.ToString();
-            String e2 = errors.ToString() + " outdated drivers found on your Computer";
-            String lasstScan = "Last Scan: " + Common.getLastScanDate();
-            this.web.ExecuteScriptAsync("updateTotals(\"" + e + "\",\"" + e2 + "\",\"" + lasstScan + "\");");
+            String errorCount = errors.ToString();
+            String errorText = errors.ToString() + " outdated drivers found on your Computer";
+            String lastScan = "Last Scan: " + Common.getLastScanDate();
+            this.web.ExecuteScriptAsync("updateTotals(\"" + errorCount + "\",\"" + errorText + "\",\"" + lastScan + "\");");
         }
 
         private Dictionary<String, int> countCats()
@@ -960,22 +960,22 @@ namespace CalriTra
 
             this.mDriverUIElem = valParts[0];
 
-            DriverItem xItem = null;
+            DriverItem driverItem = null;
             driverKey = driverKey.Replace("~", "\\");
             foreach (DriverItem item in mReportNew)
             {
                 if (item.deviceID.Replace("\n", "").Replace("\r", "") == driverKey)
                 {
-                    xItem = item;
+                    driverItem = item;
                     break;
                 }
             }
 
-            String categoryId = xItem.deviceID;
-            String name = xItem.deviceName;
-            String hwID = xItem.hardwareID;
-            String fSize = xItem.fileSize;
-            String dURL = xItem.downloadURL;
+            String categoryId = driverItem.deviceID;
+            String name = driverItem.deviceName;
+            String hwID = driverItem.hardwareID;
+            String fSize = driverItem.fileSize;
+            String dURL = driverItem.downloadURL;
 
             if (this.inProcess)
             {
@@ -2349,7 +2349,7 @@ namespace CalriTra
             this.doScan(force);
         }
 
-        public void fixNox()
+        public void fixNow()
         {
             if (!Common.areFilesMissing())
             {
@@ -2515,7 +2515,7 @@ namespace CalriTra
         {
             if ((this.mScanCounts.outOfDate > 0) || (this.mScanCounts.missing > 0))
             {
-                fixNox();
+                fixNow();
             }
         }
 
@@ -2535,7 +2535,7 @@ namespace CalriTra
 
         private void lblFixNow_Click(object sender, EventArgs e)
         {
-            this.fixNox();
+            this.fixNow();
         }
 
         private void btnAbout_Click(object sender, EventArgs e)
@@ -3005,7 +3005,7 @@ namespace CalriTra
         {
             if ((this.mScanCounts.outOfDate > 0) || (this.mScanCounts.missing > 0))
             {
-                fixNox();
+                fixNow();
             }
         }
 
