@@ -19,13 +19,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 
-using Label = System.Windows.Forms.Label;
-using FlowDirection = System.Windows.Forms.FlowDirection;
-using DataGridView = System.Windows.Forms.DataGridView;
-using StackPanel = System.Windows.Forms.Panel;
-using UserControl = System.Windows.Forms.UserControl;
-using CheckBox = System.Windows.Forms.CheckBox;
-
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Runtime.CompilerServices;
