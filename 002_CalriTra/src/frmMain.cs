@@ -246,7 +246,7 @@ namespace CalriTra
 
                 try
                 {
-                    response = (HttpWebResponse)req.GetResponse();                    
+                    response = req.GetResponse();                    
                 }
                 catch (Exception ex)
                 {
@@ -860,7 +860,7 @@ namespace CalriTra
                     }
                     else
                     {
-                        sb.Append(item.deviceName.ToString() + "|");
+                        sb.Append(item.deviceName + "|");
                     }
                     //COL 5 - INSTALLED VERSION
                     sb.Append(item.driverVersion + "|");
@@ -1456,7 +1456,7 @@ namespace CalriTra
 
                 try
                 {
-                    response = (HttpWebResponse)req.GetResponse();
+                    response = req.GetResponse();
                 }
                 catch (Exception ex)
                 {
@@ -1494,7 +1494,7 @@ namespace CalriTra
             {
                 try
                 {
-                    DateTime dt = Convert.ToDateTime(DateTime.ParseExact(whiteListOn, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
+                    DateTime dt = DateTime.ParseExact(whiteListOn, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     TimeSpan ts = DateTime.Today - dt;
                     if (ts.TotalHours > clearHours)
                     {
@@ -1701,7 +1701,7 @@ namespace CalriTra
 
                 try
                 {
-                    response1 = (HttpWebResponse)request1.GetResponse();
+                    response1 = request1.GetResponse();
 
                 }
                 catch (Exception ex)
@@ -2753,7 +2753,7 @@ namespace CalriTra
                 WebResponse response = null;
                 try
                 {
-                    response = (HttpWebResponse)request.GetResponse();
+                    response = request.GetResponse();
                 }
                 catch (Exception ex)
                 {
@@ -2811,7 +2811,7 @@ namespace CalriTra
                 WebResponse response = null;
                 try
                 {
-                    response = (HttpWebResponse)request.GetResponse();
+                    response = request.GetResponse();
                 }
                 catch (Exception ex)
                 {
@@ -3050,7 +3050,7 @@ namespace CalriTra
 
                 try
                 {
-                    response = (HttpWebResponse)req.GetResponse();
+                    response = req.GetResponse();
                 }
                 catch (Exception ex)
                 {
@@ -3292,7 +3292,7 @@ namespace CalriTra
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 // Create a request using a URL that can receive a post. 
-                WebRequest request = (HttpWebRequest)WebRequest.Create(URL_CHECK_UPDATE);
+                WebRequest request = WebRequest.Create(URL_CHECK_UPDATE);
                 // Set the Method property of the request to POST.
                 request.Method = "POST";
                 request.Headers.Add("Authorization", Common.HEADER_AUTH_VALUE);
@@ -3318,7 +3318,7 @@ namespace CalriTra
 
                 try
                 {
-                    response = (HttpWebResponse)request.GetResponse();
+                    response = request.GetResponse();
                 }
                 catch (Exception ex)
                 {
@@ -3390,7 +3390,7 @@ namespace CalriTra
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 // Create a request using a URL that can receive a post. 
-                WebRequest request = (HttpWebRequest)WebRequest.Create(URL_CHECK_UPDATE);
+                WebRequest request = WebRequest.Create(URL_CHECK_UPDATE);
                 // Set the Method property of the request to POST.
                 request.Method = "POST";
                 request.Headers.Add("Authorization", Common.HEADER_AUTH_VALUE);
@@ -3416,7 +3416,7 @@ namespace CalriTra
 
                 try
                 {
-                    response = (HttpWebResponse)request.GetResponse();
+                    response = request.GetResponse();
                 }
                 catch (Exception ex)
                 {
