@@ -156,13 +156,8 @@ namespace CalriTra
         private static void createNotifFile()
         {
             string tempDir = System.IO.Path.GetTempPath();
-            string didFileName = "";
-
-            didFileName = "restore.dup";
-
-            didFileName = tempDir + didFileName;
+            string didFileName = tempDir + "restore.dup";
             System.IO.File.WriteAllText(didFileName, "restore");
-            return;
         }
     }
 

@@ -203,7 +203,6 @@ namespace CalriTra
             else
             {
                 this.mTID = Common.getTIDValue();
-                this.mTID = Common.getTIDValue();
             }
 
             if (this.mTollFreeGot == false)
@@ -526,7 +525,6 @@ namespace CalriTra
             this.updateScanCountUI();
             this.updateSystemInfoUI();
             this.toggleControlsForScan(false);
-            String cats = Common.getCatCounts();
             this.mScanWasStopped = false;
 
             int h = this.mScreenHeight;
@@ -1003,7 +1001,6 @@ namespace CalriTra
             }));
 
             string tempPath = Path.GetTempPath();
-            string appDir = System.AppDomain.CurrentDomain.BaseDirectory;
 
 
             string outputFile = System.DateTime.Now.ToString("yyyyMMdd_hhmmss") + ".dat";
@@ -1041,7 +1038,6 @@ namespace CalriTra
                     {
                         this.web.ExecuteScriptAsync("toggleProgress(false);");
                         this.inProcess = false;
-                        this.web.ExecuteScriptAsync("toggleControlsForUpdate(true);");
                         this.web.ExecuteScriptAsync("toggleControlsForUpdate(true);");
 
                         this.mSystemInfo = Common.getSysInfo();
@@ -1105,9 +1101,8 @@ namespace CalriTra
                     downloadURL = dLink;
                     mDefaultINF = defaultInf;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string s = ex.Message;
                 }
             }
             else
@@ -2347,8 +2342,6 @@ namespace CalriTra
             if (!Common.areFilesMissing())
             {
                 string tempPath = Path.GetTempPath();
-                string appDir = System.AppDomain.CurrentDomain.BaseDirectory;
-
                 string reportOutputFileNew = tempPath;
                 string reportInputFile = tempPath;
 
@@ -2628,10 +2621,7 @@ namespace CalriTra
         private void MTimCreateAlert1_Tick(object sender, EventArgs e)
         {
             String tempPath = Path.GetTempPath();
-            string file = "";
-
-            file = "alert1.dup";
-            file = tempPath + file;
+            string file = tempPath + "alert1.dup";
             File.WriteAllText(file, "alert1");
 
             this.mTimCreateAlert1.Enabled = false;
@@ -2640,10 +2630,7 @@ namespace CalriTra
         private void MTimCreateAlert2_Tick(object sender, EventArgs e)
         {
             String tempPath = Path.GetTempPath();
-            string file = "";
-
-            file = "alert2.dup";
-            file = tempPath + file;
+            string file = tempPath + "alert2.dup";
             File.WriteAllText(file, "alert2");
 
             this.mTimCreateAlert2.Enabled = false;
@@ -2652,10 +2639,7 @@ namespace CalriTra
         private void MTimCreateScan_Tick(object sender, EventArgs e)
         {
             String tempPath = Path.GetTempPath();
-            string file = "";
-
-            file = "scan.dup";
-            file = tempPath + file;
+            string file = tempPath + "scan.dup";
             if (File.Exists(file))
             {
                 if (this.WindowState == FormWindowState.Minimized)
