@@ -167,7 +167,7 @@ namespace CalriTra
 
             
             this.mCurrPage = PAGES.OVERVIEW;
-            loadPage(PAGE_NAMES[0]);
+            loadPage(PAGE_NAMES[(int)PAGES.OVERVIEW]);
 
             this.mTimRestoreWin = new System.Windows.Forms.Timer();
             this.mTimRestoreWin.Tick += MTimRestoreWin_Tick;
@@ -291,37 +291,37 @@ namespace CalriTra
                 
                 case "webOverviewTab":
                     this.mCurrPage = PAGES.OVERVIEW;
-                    loadPage(PAGE_NAMES[0]);
+                    loadPage(PAGE_NAMES[(int)PAGES.OVERVIEW]);
                     break;
 
                 case "webScanTab":
                     this.mCurrPage = PAGES.SCAN;
-                    loadPage(PAGE_NAMES[1]);
+                    loadPage(PAGE_NAMES[(int)PAGES.SCAN]);
                     break;
 
                 case "webStartupTab":
                     this.mCurrPage = PAGES.STARTUP;
-                    loadPage(PAGE_NAMES[2]);
+                    loadPage(PAGE_NAMES[(int)PAGES.STARTUP]);
                     break;
 
                 case "webToolsTab":
                     this.mCurrPage = PAGES.TOOLS;
-                    loadPage(PAGE_NAMES[3]);
+                    loadPage(PAGE_NAMES[(int)PAGES.TOOLS]);
                     break;
 
                 case "webSettingsPage":
                     this.mCurrPage = PAGES.SETTINGS;
-                    loadPage(PAGE_NAMES[4]);
+                    loadPage(PAGE_NAMES[(int)PAGES.SETTINGS]);
                     break;
 
                 case "webAboutPage":
                     this.mCurrPage = PAGES.ABOUT;
-                    loadPage(PAGE_NAMES[5]);
+                    loadPage(PAGE_NAMES[(int)PAGES.ABOUT]);
                     break;
 
                 case "webRegisterPage":
                     this.mCurrPage = PAGES.REGISTER;
-                    loadPage(PAGE_NAMES[7]);
+                    loadPage(PAGE_NAMES[(int)PAGES.REGISTER]);
                     break;
 
                 case "stopScan":
@@ -462,7 +462,7 @@ namespace CalriTra
                     this.ShowInTaskbar = true;
 
                     this.mCurrPage = PAGES.SCAN;
-                    loadPage(PAGE_NAMES[1]);
+                    loadPage(PAGE_NAMES[(int)PAGES.SCAN]);
                 }
             }
 
@@ -621,7 +621,7 @@ namespace CalriTra
                             this.mScanWasStopped = false;
 
                             this.mCurrPage = PAGES.OVERVIEW;
-                            this.loadPage(this.PAGE_NAMES[0]);
+                            this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
 
                             return;
                         }
@@ -656,7 +656,7 @@ namespace CalriTra
 
 
             this.mCurrPage = PAGES.OVERVIEW;
-            this.loadPage(this.PAGE_NAMES[0]);
+            this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
 
         }
 
@@ -664,7 +664,7 @@ namespace CalriTra
         {
             this.inProcess = false;
             this.mCurrPage = PAGES.SCAN_RESULTS;
-            this.loadPage(this.PAGE_NAMES[6]);
+            this.loadPage(this.PAGE_NAMES[(int)PAGES.SCAN_RESULTS]);
         }
 
 
@@ -928,7 +928,7 @@ namespace CalriTra
             {
                 MessageBox.Show("Hurray! No outdated driver has been found in your system", Common.APP_NAME);
                 this.mCurrPage = PAGES.OVERVIEW;
-                this.loadPage(this.PAGE_NAMES[0]);
+                this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
                 return;
             }
         }
@@ -1520,7 +1520,7 @@ namespace CalriTra
                 this.BeginInvoke((System.Action)(() =>
                 {
                     this.mCurrPage = PAGES.REGISTER;
-                    this.loadPage(this.PAGE_NAMES[7]);
+                    this.loadPage(this.PAGE_NAMES[(int)PAGES.REGISTER]);
                     return;
                 }));
             
@@ -1627,7 +1627,7 @@ namespace CalriTra
                 {
                     this.web.ExecuteScriptAsync("toggleControlsForUpdate(true);");
                     this.mCurrPage = PAGES.OVERVIEW;
-                    this.loadPage(this.PAGE_NAMES[0]);
+                    this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
                 }));
 
             }
@@ -2056,7 +2056,7 @@ namespace CalriTra
                         this.processRegistration();
 
                         this.mCurrPage = PAGES.OVERVIEW;
-                        this.loadPage(this.PAGE_NAMES[0]);
+                        this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
                         return;
                     }));
                 }
@@ -2351,7 +2351,7 @@ namespace CalriTra
                 this.mReportNew = Common.parseReportNew(reportInputFile, reportOutputFileNew);
 
                 this.mCurrPage = PAGES.SCAN_RESULTS;
-                this.loadPage(this.PAGE_NAMES[6]);
+                this.loadPage(this.PAGE_NAMES[(int)PAGES.SCAN_RESULTS]);
             }
             else
             {
@@ -2605,7 +2605,7 @@ namespace CalriTra
                 Process.Start(psi);
 
                 this.mCurrPage = PAGES.SCAN;
-                this.loadPage(this.PAGE_NAMES[1]);
+                this.loadPage(this.PAGE_NAMES[(int)PAGES.SCAN]);
                 this.firstUpdate();
 
             }
@@ -2656,7 +2656,7 @@ namespace CalriTra
 
 
                 this.mCurrPage = PAGES.SCAN;
-                this.loadPage(this.PAGE_NAMES[1]);
+                this.loadPage(this.PAGE_NAMES[(int)PAGES.SCAN]);
             }
 
         }
@@ -2955,7 +2955,7 @@ namespace CalriTra
             this.ShowInTaskbar = true;
             this.Show();
             this.mCurrPage = PAGES.SETTINGS;
-            this.loadPage(this.PAGE_NAMES[4]);
+            this.loadPage(this.PAGE_NAMES[(int)PAGES.SETTINGS]);
         }
 
         private void notifyIcon1_BalloonTipClicked(object sender, EventArgs e)
@@ -2993,7 +2993,7 @@ namespace CalriTra
             this.ShowInTaskbar = true;
             this.Show();
             this.mCurrPage = PAGES.SCAN;
-            this.loadPage(this.PAGE_NAMES[1]);
+            this.loadPage(this.PAGE_NAMES[(int)PAGES.SCAN]);
         }
 
         private void toolStripMenuItemCheck_Click(object sender, EventArgs e)
@@ -3216,7 +3216,7 @@ namespace CalriTra
         public void upgradeClick()
         {
             this.mCurrPage = PAGES.REGISTER;
-            this.loadPage(this.PAGE_NAMES[7]);
+            this.loadPage(this.PAGE_NAMES[(int)PAGES.REGISTER]);
         }
 
         public void updateClick()
@@ -3228,7 +3228,7 @@ namespace CalriTra
         {
             this.mIsCheckUpdate = true;
             this.mCurrPage = PAGES.CHECK_UPDATES;
-            this.loadPage(this.PAGE_NAMES[8]);
+            this.loadPage(this.PAGE_NAMES[(int)PAGES.CHECK_UPDATES]);
         }
 
         private void onCheckUpdatesPageLoaded()
@@ -3311,7 +3311,7 @@ namespace CalriTra
                         MessageBox.Show("Error while trying to get version info", Common.APP_NAME);
                         this.mInProcess = false;
                         this.mCurrPage = PAGES.OVERVIEW;
-                        this.loadPage(this.PAGE_NAMES[0]);
+                        this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
                         return;
                     }));
                 }
@@ -3344,7 +3344,7 @@ namespace CalriTra
                                 this.mInProcess = false;
 
                                 this.mCurrPage = PAGES.OVERVIEW;
-                                this.loadPage(this.PAGE_NAMES[0]);
+                                this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
                             }
                             return;
                         }));
@@ -3357,7 +3357,7 @@ namespace CalriTra
                         this.mInProcess = false;
 
                         this.mCurrPage = PAGES.OVERVIEW;
-                        this.loadPage(this.PAGE_NAMES[0]);
+                        this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
                         return;
                         }));
                     }
@@ -3409,7 +3409,7 @@ namespace CalriTra
                         MessageBox.Show("Error while trying to get version info", Common.APP_NAME);
                         this.mInProcess = false;
                         this.mCurrPage = PAGES.OVERVIEW;
-                        this.loadPage(this.PAGE_NAMES[0]);
+                        this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
                         return;
                     }));
                 }
@@ -3456,7 +3456,7 @@ namespace CalriTra
                                 this.mInProcess = false;
 
                                 this.mCurrPage = PAGES.OVERVIEW;
-                                this.loadPage(this.PAGE_NAMES[0]);
+                                this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
                             }
                             return;
                         }));
@@ -3471,7 +3471,7 @@ namespace CalriTra
                                 this.mInProcess = false;
 
                                 this.mCurrPage = PAGES.OVERVIEW;
-                                this.loadPage(this.PAGE_NAMES[0]);
+                                this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
                                 return;
                             }));
                         }
@@ -3548,7 +3548,7 @@ namespace CalriTra
                         this.BeginInvoke((System.Action)(() =>
                         {
                             this.mCurrPage = PAGES.OVERVIEW;
-                            this.loadPage(this.PAGE_NAMES[0]);
+                            this.loadPage(this.PAGE_NAMES[(int)PAGES.OVERVIEW]);
 
                             MessageBox.Show("The updated version will now be installed. This version will terminate.", Common.APP_NAME);
 
