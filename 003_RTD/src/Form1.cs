@@ -70,7 +70,7 @@ namespace RTD
                 {
                     // enable TLS protocol..
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                    using HttpWebResponse res = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(url)).GetResponse();
+                    using HttpWebResponse res = (HttpWebResponse)WebRequest.Create(url).GetResponse();
                     using Stream strm = res.GetResponseStream();
                     string tempLocation = Path.GetTempPath();
                     string fPath = tempLocation + target;
@@ -102,7 +102,7 @@ namespace RTD
                     }));
                     if (File.Exists(tempLocation + target))
                     {
-                        Process setpro = new Process
+                        Process setupProcess = new Process
                         {
                             StartInfo =
                             {
@@ -111,16 +111,16 @@ namespace RTD
                                 Arguments = "/quiet"
                             }
                         };
-                        setpro.Start();
+                        setupProcess.Start();
                         // wait for exit..
-                        setpro.WaitForExit();
+                        setupProcess.WaitForExit();
                         // now execute the app OneClickDriver.exe
                         string par = "-firstrun";
                         if (mPar != null && mPar != "")
                         {
                             par = mPar;
                         }
-                        Process appPro = new Process
+                        Process appProcess = new Process
                         {
                             StartInfo =
                             {
@@ -128,7 +128,7 @@ namespace RTD
                                 Arguments = par
                             }
                         };
-                        appPro.Start();
+                        appProcess.Start();
                         mDownloading = false;
                         BeginInvoke(new Action(() =>
                         {
