@@ -37,7 +37,7 @@ namespace Tests
                             IntPtr handle = form.Handle;
                             host = form;
                             ready.Set();
-                            // Application.Exit (the update job) ends a loop; the next one starts
+                            // Application.Exit (after a newer version is installed) ends a loop; the next one starts
                             while (true) Application.Run();
                         });
                         thread.SetApartmentState(ApartmentState.STA);

@@ -11,11 +11,11 @@ using Xunit;
 namespace Tests
 {
     [Collection("stand-ins")]
-    public class OtherJobsTests
+    public class AppFeatureTests
     {
         const string RUN_KEY = "Software\\Microsoft\\Windows\\CurrentVersion\\Run";
 
-        public OtherJobsTests() { StandIns.Clean(); }
+        public AppFeatureTests() { StandIns.Clean(); }
 
         static App loaded(string par = "", bool broadcast = false)
         {

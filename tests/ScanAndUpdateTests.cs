@@ -12,11 +12,11 @@ using Xunit;
 namespace Tests
 {
     [Collection("stand-ins")]
-    public class DriverJobsTests
+    public class ScanAndUpdateTests
     {
         const string IntelRow = @"drv1|PCI~VEN_8086&DEV_9BC4&SUBSYS_09C41028&REV_05~3&11583659&0&10";
 
-        public DriverJobsTests() { StandIns.Clean(); }
+        public ScanAndUpdateTests() { StandIns.Clean(); }
 
         static int count(string text, string part) { return Regex.Matches(text, Regex.Escape(part)).Count; }
 
