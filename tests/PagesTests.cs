@@ -8,7 +8,7 @@ namespace Tests
     [Collection("stand-ins")]
     public class PagesTests
     {
-        static readonly string Pages = StandIns.Root + "002_CalriTra/html-1080-680/";
+        static readonly string Pages = StandIns.Root + "CalriTra/html-1080-680/";
 
         public PagesTests() { StandIns.Clean(); }
 
@@ -36,7 +36,7 @@ namespace Tests
         [Fact]
         public void PagesSendExactlyTheMessagesTheAppHandles()
         {
-            string source = File.ReadAllText(StandIns.Root + "002_CalriTra/src/frmMain.cs");
+            string source = File.ReadAllText(StandIns.Root + "CalriTra/src/frmMain.cs");
             string handler = source.Substring(source.IndexOf("web_WebMessageReceived(object"));
             handler = handler.Substring(0, handler.IndexOf("mLastWebCommand = msg.key"));
             var handled = Regex.Matches(handler, "case \"(\\w+)\":").Cast<Match>().Select(m => m.Groups[1].Value).OrderBy(k => k);

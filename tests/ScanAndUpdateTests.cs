@@ -137,12 +137,12 @@ namespace Tests
 
                 // the page's own script turns the rows into update buttons (run by node)
                 string script = Regex.Match(app.Log, "> (data=`.*`;  showReport\\(\\);)").Groups[1].Value;
-                string page = File.ReadAllText(StandIns.Root + "002_CalriTra/html-1080-680/outdated-drivers.html");
+                string page = File.ReadAllText(StandIns.Root + "CalriTra/html-1080-680/outdated-drivers.html");
                 string js = "var sent = [], els = {};\n" +
                     "function el(id) { return els[id] || (els[id] = { innerHTML: '', style: {}, classList: { toggle: function () {} } }); }\n" +
                     "var document = { getElementById: el, querySelectorAll: function () { return []; } };\n" +
                     "var window = { chrome: { webview: { postMessage: function (m) { sent.push(m.key + ' ' + m.value); } } } };\n" +
-                    File.ReadAllText(StandIns.Root + "002_CalriTra/html-1080-680/app.js") + "\n" +
+                    File.ReadAllText(StandIns.Root + "CalriTra/html-1080-680/app.js") + "\n" +
                     Regex.Match(page, "<script>([\\s\\S]*?)</script>").Groups[1].Value + "\n" + script + "\n" +
                     "var re = /<button[^>]* id=\"(drv\\d+)\" data-id=\"([^\"]*)\"/g, m;\n" +
                     "while ((m = re.exec(el('rows').innerHTML))) updDrv({ id: m[1], getAttribute: function () { return this.d; }, d: m[2].replace(/&amp;/g, '&') });\n" +
